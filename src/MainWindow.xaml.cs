@@ -298,14 +298,15 @@ namespace Playerdex
 
         private void nameLabel_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // Copies the whole label text, so the result has the "Name: " prefix and the doubled
-            // underscores; the title and selected-player labels also route here.
-            Clipboard.SetText(NameLabel.Content.ToString() ?? string.Empty);
+            // Copies the shown name as stored, without the "Name: " prefix and the doubled
+            // underscores, or an empty text when no player is shown; the title and
+            // selected-player labels also route here.
+            Clipboard.SetText(NameLabel.Content?.ToString().Substring("Name: ".Length).Replace("__", "_") ?? string.Empty);
         }
 
         private void ridLabel_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Clipboard.SetText(RidLabel.Content.ToString() ?? string.Empty);
+            Clipboard.SetText(RidLabel.Content?.ToString().Substring("Rockstar ID: ".Length) ?? string.Empty);
         }
 
         private void logPlayerBtn_Click(object sender, RoutedEventArgs e)
@@ -323,6 +324,12 @@ namespace Playerdex
                 return;
             }
             LoadIni(_filepath);
+            // LoadIni lists every player, so the favourites tab gets its own rows back.
+            if (_activeTab == FavPlayers)
+            {
+                PlayerList.Items.Clear();
+                RefreshList(favourites);
+            }
             MessageBox.Show("Players successfully logged", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
             return;
         }
@@ -436,9 +443,13 @@ namespace Playerdex
                 list = players;
             }
 
-            // Needs a selected row; the index points into the active tab's list, and -1 would make
-            // ElementAt throw.
+            // The index points into the active tab's list; when the rows were rebuilt and the
+            // selection lost, the last double-clicked row is used, as Favourite does.
             var index = PlayerList.SelectedIndex;
+            if (index == -1)
+            {
+                index = _lastSelected;
+            }
             var name = list.ElementAt(index).name;
             // Sections are keyed by player name, so the name is what links this entry to its
             // stored notes.
