@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Playerdex
+{
+    public partial class App : Application
+    {
+    }
+}
