@@ -83,8 +83,8 @@ namespace Playerdex
         static bool _ridInjected = false;
         static int _currentlySetRid = 0;
         /// <summary>
-        /// Row last double-clicked, which Favourite falls back to when the list box has no
-        /// selection.
+        /// Row whose details are shown, which Favourite, SaveNotes and the picture buttons fall
+        /// back to when the list box has no selection.
         /// </summary>
         static int _lastSelected = 0;
 
@@ -323,6 +323,9 @@ namespace Playerdex
                 MessageBox.Show("Please join an online session to log players", "Error", MessageBoxButton.OK);
                 return;
             }
+            // The shown player is found again by name after the reload, since favourites come
+            // back in file order rather than in the order they were added.
+            var shown = (_activeTab == FavPlayers ? favourites : players).ElementAtOrDefault(_lastSelected)?.name;
             LoadIni(_filepath);
             // LoadIni lists every player, so the favourites tab gets its own rows back.
             if (_activeTab == FavPlayers)
@@ -330,6 +333,7 @@ namespace Playerdex
                 PlayerList.Items.Clear();
                 RefreshList(favourites);
             }
+            _lastSelected = (_activeTab == FavPlayers ? favourites : players).FindIndex(p => p.name == shown);
             MessageBox.Show("Players successfully logged", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
             return;
         }
@@ -339,6 +343,11 @@ namespace Playerdex
             SetButtonActive(Mp1Btn, true);
             SetButtonInactive(Mp2Btn);
             var index = PlayerList.SelectedIndex;
+            // After the rows were rebuilt, the row whose details are shown is used.
+            if(index == -1)
+            {
+                index = _lastSelected;
+            }
             if(_activeTab == FavPlayers)
             {
                 UpdateMugshot(favourites, index, Mp1);
@@ -354,6 +363,11 @@ namespace Playerdex
             SetButtonActive(Mp2Btn, true);
             SetButtonInactive(Mp1Btn);
             var index = PlayerList.SelectedIndex;
+            // After the rows were rebuilt, the row whose details are shown is used.
+            if(index == -1)
+            {
+                index = _lastSelected;
+            }
             if (_activeTab == FavPlayers)
             {
                 UpdateMugshot(favourites, index, Mp2);
@@ -402,6 +416,7 @@ namespace Playerdex
             // previous details and picture stay on screen.
             UpdateDisplay(list);
             UpdateMugshot(list, 0, Mp1);
+            _lastSelected = 0;
         }
 
         /// <summary>
@@ -502,10 +517,18 @@ namespace Playerdex
                 // UpdateList does nothing and UpdateMugshot shows the first entry.
                 UpdateList(index-1, list);
                 UpdateMugshot(list, index-1, Mp1);
+                // The heart and save buttons act on the shown row next; with no row shown they
+                // hide until a row is double-clicked.
+                _lastSelected = index-1;
+                if(_lastSelected == -1)
+                {
+                    MakeHidden(new List<Button>() { SaveNotesBtn, FavouriteBtn });
+                }
             }
             else
             {
                 UpdateList(index, list);
+                _lastSelected = index;
             }
             file.Save(_filepath, FileMode.Create);
         }
@@ -754,7 +777,16 @@ namespace Playerdex
                         _currentlySetRid = reselectedRid;
                         RidJoinBtn.Foreground = Brushes.Orange;
                         RidJoinBtn.BorderBrush = Brushes.Orange;
-                        WriteRID(_currentlySetRid);
+                        RidJoinBtn.Content = "RID is set";
+                        if (WriteRID(_currentlySetRid) == false)
+                        {
+                            // The old ID is already freed, so nothing is written any more.
+                            _ridInjected = false;
+                            _currentlySetRid = 0;
+                            SetButtonActive(RidJoinBtn, true);
+                            RidJoinBtn.Content = "Set to join";
+                            MessageBox.Show("Failed To Write RID");
+                        }
                     }
                     return;
                 }
