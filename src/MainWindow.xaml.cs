@@ -537,7 +537,7 @@ namespace Playerdex
         {
             // The remote path is built from the rid and the character slot, the same pair used for
             // the cache file name.
-            string mp1 = $"https://prod.cloud.rockstargames.com/members/sc/8198/{rid}/publish/gta5/mpchars/{mp}.png";
+            string url = $"https://prod.cloud.rockstargames.com/members/sc/8198/{rid}/publish/gta5/mpchars/{mp}.png";
             using var client = new WebClient();
             try
             {
@@ -546,7 +546,7 @@ namespace Playerdex
                 // Dispatcher.Invoke.
                 void downloadStart()
                 {
-                    client.DownloadFileAsync(new Uri(mp1), mugshot);
+                    client.DownloadFileAsync(new Uri(url), mugshot);
                     // DownloadFileAsync returns at once; polling IsBusy every millisecond keeps
                     // this thread waiting until the transfer ends, showing the downloading label
                     // meanwhile.
