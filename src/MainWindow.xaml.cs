@@ -763,9 +763,7 @@ namespace Playerdex
             }
             if(_ridInjected == true)
             {
-                // Same row as index above, read again to compare with the ID already written.
-                var reselectedRid = list.ElementAt(PlayerList.SelectedIndex).rid;
-                if(reselectedRid != _currentlySetRid)
+                if(rid != _currentlySetRid)
                 {
                     MessageBoxResult confirm = MessageBox.Show("Another RID is already set. Do you want to free it and set this one instead?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
                     // On Yes the old ID is freed before the new one is written, and the recorded
@@ -774,7 +772,7 @@ namespace Playerdex
                     {
                         FreeRID();
                         _ridInjected = true;
-                        _currentlySetRid = reselectedRid;
+                        _currentlySetRid = rid;
                         RidJoinBtn.Foreground = Brushes.Orange;
                         RidJoinBtn.BorderBrush = Brushes.Orange;
                         RidJoinBtn.Content = "RID is set";
