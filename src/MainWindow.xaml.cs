@@ -567,7 +567,7 @@ namespace Playerdex
                         Mugshot.Source = FetchLocalMugshot(rid, mp);
                     }));
                 }
-                Thread t = new Thread(new ThreadStart(downloadStart));
+                Thread t = new Thread(downloadStart);
                 t.Start();
                 // Set on the UI thread right after the thread starts; the worker's first Invoke
                 // hides it again.
@@ -707,7 +707,7 @@ namespace Playerdex
         /// </summary>
         static bool GtaRunning()
         {
-            var proc = Process.GetProcessesByName($"GTA5");
+            var proc = Process.GetProcessesByName("GTA5");
             if (proc.Length == 0)
             {
                 return false;
