@@ -77,7 +77,7 @@ namespace Playerdex
         static List<PlayerInfo> favourites = new List<PlayerInfo>();
 
         /// <summary>
-        /// _currentlySetRid is 0 whenever nothing is written; UpdateList compares each shown rid
+        /// _currentlySetRid is 0 whenever nothing is written; UpdateDetails compares each shown rid
         /// with it to label the join button.
         /// </summary>
         static bool _ridInjected = false;
@@ -166,14 +166,14 @@ namespace Playerdex
             if(_activeTab == FavPlayers) 
             {
                 MakeVisible(new List<Button>() { favouriteBtn, SaveNotesBtn});
-                UpdateList(index, favourites);
+                UpdateDetails(index, favourites);
                 // The picture always starts at slot MP1, matching the button states set above.
                 UpdateMugshot(favourites, index, Mp1);
             }
             else
             {
                 MakeVisible(new List<Button>() { favouriteBtn, SaveNotesBtn });
-                UpdateList(index, players);
+                UpdateDetails(index, players);
                 UpdateMugshot(players, index, Mp1);
             }
         }
@@ -514,8 +514,8 @@ namespace Playerdex
             {
                 // On the favourites tab the entry was just removed, so the row before it is shown,
                 // for example removing row 2 shows row 1; removing row 0 gives -1, where
-                // UpdateList does nothing and UpdateMugshot shows the first entry.
-                UpdateList(index-1, list);
+                // UpdateDetails does nothing and UpdateMugshot shows the first entry.
+                UpdateDetails(index-1, list);
                 UpdateMugshot(list, index-1, Mp1);
                 // The heart and save buttons act on the shown row next; with no row shown they
                 // hide until a row is double-clicked.
@@ -527,7 +527,7 @@ namespace Playerdex
             }
             else
             {
-                UpdateList(index, list);
+                UpdateDetails(index, list);
                 _lastSelected = index;
             }
             file.Save(_filepath, FileMode.Create);
@@ -652,7 +652,7 @@ namespace Playerdex
         /// Fills the detail labels, join button and heart for one entry; -1 means no selection and
         /// changes nothing.
         /// </summary>
-        void UpdateList(int index, List<PlayerInfo> list)
+        void UpdateDetails(int index, List<PlayerInfo> list)
         {
             if (index == -1)
             {
